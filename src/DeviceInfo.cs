@@ -1,0 +1,50 @@
+using System;
+using System.Runtime.InteropServices;
+using Foundation;
+using SystemConfiguration;
+using Security;
+
+namespace Amazon.Auth.Map
+{
+    public static class DeviceInfo
+    {
+        [DllImport("/System/Library/Frameworks/IOKit.framework/IOKit")]
+        static extern uint IOServiceGetMatchingService(uint masterPort, IntPtr matching);
+
+        [DllImport("/System/Library/Frameworks/IOKit.framework/IOKit")]
+        static extern IntPtr IOServiceMatching(string s);
+
+        [DllImport("/System/Library/Frameworks/IOKit.framework/IOKit")]
+        static extern IntPtr IORegistryEntryCreateCFProperty(uint entry, IntPtr key, IntPtr allocator, uint options);
+
+        [DllImport("/System/Library/Frameworks/IOKit.framework/IOKit")]
+        static extern Int32 IOObjectRelease(uint o);
+        
+        public static string SerialNumber => GetInfo("IOPlatformSerialNumber");
+
+        public static string HardwareUuid => GetInfo("IOPlatformUUID");
+
+        /// <summary>
+        /// Reads a string property of the platform expert device and returns an empty string when
+        /// the device or the property is not found.
+        /// </summary>
+        public static string GetInfo(string key)
+        {
+            string fruitType = string.Empty;
+            // Port 0 selects the default master port; this call consumes the matching dictionary.
+            uint platformExpert = IOServiceGetMatchingService(0, IOServiceMatching("IOPlatformExpertDevice"));
+            if (platformExpert != 0)
+            {
+                var cfKey = new NSString(key);
+                IntPtr pt = IORegistryEntryCreateCFProperty(platformExpert, cfKey.Handle, IntPtr.Zero, 0);
+                if (pt != IntPtr.Zero)
+                {
+                    fruitType = NSString.FromHandle(pt);
+                }
+                // Releases the service handle that IOServiceGetMatchingService returned.
+                IOObjectRelease(platformExpert);
+            }
+            return fruitType;
+        }
+    }
+}

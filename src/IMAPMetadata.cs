@@ -1,0 +1,12 @@
+using Amazon.Auth.Map.Services.Panda;
+
+namespace Amazon.Auth.Map
+{
+    /// <summary>
+    /// Metadata that also supplies a website cookie.
+    /// </summary>
+    public interface IMAPMetadata : IMetadata
+    {
+        WebsiteCookie GetCookie();
+    }
+}
