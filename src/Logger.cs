@@ -31,12 +31,12 @@ namespace Amazon.Auth.Map
         public static void DebugForExc(string message, Exception exc, bool includeStackTrace = false)
         {
             if (CheckPermissions())
-                Console.WriteLine($"DEBUG: {message}; Exception={exc.Message}; StackTrace:{Environment.NewLine}{(includeStackTrace ? exc.StackTrace : "[omitted]")}");
+                Console.WriteLine($"DEBUG: {message}; Exception={exc.Message}; StackTrace:{System.Environment.NewLine}{(includeStackTrace ? exc.StackTrace : "[omitted]")}");
         }
         public static void ErrorForExc(string message, Exception exc, bool includeStackTrace = false)
         {
             if (CheckPermissions())
-                Console.WriteLine($"  ERROR: {message}; Exception={exc.Message}; StackTrace:{Environment.NewLine}{(includeStackTrace ? exc.StackTrace : "[omitted]")}");
+                Console.WriteLine($"  ERROR: {message}; Exception={exc.Message}; StackTrace:{System.Environment.NewLine}{(includeStackTrace ? exc.StackTrace : "[omitted]")}");
         }
 
         private static bool _checkedEnvVar = false;
@@ -53,7 +53,7 @@ namespace Amazon.Auth.Map
                 _checkedEnvVar = true;
                 try
                 {
-                    string envValue = Environment.GetEnvironmentVariable("AZ_AUTH_MAP_ENABLE_LOG");
+                    string envValue = System.Environment.GetEnvironmentVariable("AZ_AUTH_MAP_ENABLE_LOG");
                     if (envValue == "1")
                         _loggingEnabled = true;
                     else

@@ -6,7 +6,7 @@ namespace Amazon.Auth.Map
     /// Sign-in page URL, kept together with the client ID and code verifier that must go along when
     /// the returned code is exchanged.
     /// </summary>
-    public struct UrlForAuthCode
+    public struct UrlForAuthCode : IAuthPortalUrl
     {
         public UrlForAuthCode(string fullUrl, string clientId, string codeVerifier)
         {

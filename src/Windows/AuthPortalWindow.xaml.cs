@@ -264,7 +264,7 @@ namespace Amazon.Auth.Map.Windows
             LoadAuthPortal();
         }
 
-        private void OnNetworkAvailabilityChanged(NetworkAvailabilityEventArgs e)
+        private void OnNetworkAvailabilityChanged(NetworkChangedEventArgs e)
         {
             if (e.IsAvailable)
             {

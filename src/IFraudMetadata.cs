@@ -5,7 +5,7 @@ namespace Amazon.Auth.Map
     /// <summary>
     /// Metadata that also supplies a website cookie.
     /// </summary>
-    public interface IMAPMetadata : IMetadata
+    public interface IFraudMetadata : IMetadata
     {
         WebsiteCookie GetCookie();
     }
