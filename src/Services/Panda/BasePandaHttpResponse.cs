@@ -33,5 +33,8 @@ namespace Amazon.Auth.Map.Services.Panda
 
         [JsonIgnore]
         public virtual HttpStatusCode StatusCode { get; set; }
+
+        [JsonIgnore]
+        public virtual string AmazonRequestId { get; set; }
     }
 }

@@ -29,5 +29,26 @@ namespace Amazon.Auth.Map.Services.Panda
         public AuthData()
         {}
         public string access_token { get; set; }
+        public string user_id { get; set; }
+        public string password { get; set; }
+        public CodePair code_pair { get; set; }
+        public string client_id { get; set; }
+        public string authorization_code { get; set; }
+        public string code_verifier { get; set; }
+        public string code_algorithm { get; set; }
+        public string client_domain { get; set; }
+    }
+
+    /// <summary>
+    /// What the service is told about the application and the device it registers.
+    /// </summary>
+    public class RegistrationData
+    {
+        public string app_name { get; set; }
+        public string app_version { get; set; }
+        public string device_type { get; set; }
+        public string device_serial { get; set; }
+        public string device_name { get; set; }
+        public string os_version { get; set; }
     }
 }

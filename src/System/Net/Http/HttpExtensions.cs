@@ -120,6 +120,56 @@ namespace System.Net.Http
             }
         }
 
+        /// <summary>
+        /// Fills Error, ErrorType and ErrorDetails of a failed reply from its body: a register
+        /// failure {"response":{"error":{"code","message"}}} or a token failure
+        /// {"error","error_description"}; else from the status text.
+        /// </summary>
+        /// <returns>Whether the body held an error.</returns>
+        public static bool TryParseErrorFrom(this IPandaHttpResponse response, string statusText, string responseBody)
+        {
+            JObject body = null;
+            try
+            {
+                body = JObject.Parse(responseBody);
+            }
+            catch (Exception)
+            {
+            }
+
+            response.ErrorDetails = responseBody;
+            if (body?.SelectToken("response.error") is JObject error)
+            {
+                error.TryGetStringValue("code", out string code);
+                error.TryGetStringValue("message", out string message);
+                response.ErrorType = code;
+                response.Error = message ?? code;
+                return true;
+            }
+
+            if (body != null && body.TryGetStringValue("error", out string errorType))
+            {
+                body.TryGetStringValue("error_description", out string description);
+                response.ErrorType = errorType;
+                response.Error = description ?? errorType;
+                return true;
+            }
+
+            response.ErrorType = ((int)response.StatusCode).ToString();
+            response.Error = statusText;
+            return false;
+        }
+
+        /// <summary>
+        /// Gets a string property's value; false when the property is absent or not a string.
+        /// </summary>
+        public static bool TryGetStringValue(this JObject obj, string name, out string value, bool caseSensitive = true)
+        {
+            var token = obj.GetValue(name, caseSensitive ? StringComparison.Ordinal : StringComparison.OrdinalIgnoreCase);
+            value = token?.Type == JTokenType.String ? (string)token : null;
+            return value != null;
+        }
+
         public static async Task<JObject> TryReadAsJsonObjectAsync(this HttpContent content)
         {
             var json = await content.TryReadAsStringAsync();
