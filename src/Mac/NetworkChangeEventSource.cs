@@ -2,16 +2,20 @@ using MonoMac.SystemConfiguration;
 using System;
 using System.Net;
 using System.Net.NetworkInformation;
+using System.Reactive.Subjects;
 
 namespace Amazon.Auth.Map.Mac
 {
     public class NetworkChangeEventSource : INetworkChangeEventSource, IDisposable
     {
         private readonly NetworkReachability _networkReachability;
+        private readonly Subject<object> _networkAddressChanged = new Subject<object>();
+        private readonly Subject<object> _networkConnected = new Subject<object>();
+        private readonly Subject<object> _networkDisconnected = new Subject<object>();
 
-        public event EventHandler NetworkAddressChanged;
-        public event EventHandler NetworkConnected;
-        public event EventHandler NetworkDisconnected;
+        public IObservable<object> NetworkAddressChanged => _networkAddressChanged;
+        public IObservable<object> NetworkConnected => _networkConnected;
+        public IObservable<object> NetworkDisconnected => _networkDisconnected;
 
         public NetworkChangeEventSource()
         {
@@ -56,19 +60,9 @@ namespace Amazon.Auth.Map.Mac
             // A route that exists but needs a connection to be set up first counts as
             // disconnected.
             if (flags.HasFlag(NetworkReachabilityFlags.Reachable) && !flags.HasFlag(NetworkReachabilityFlags.ConnectionRequired))
-            {
-                // The handler is copied to a local so an unsubscribe between the null check and
-                // the call cannot cause a null invoke.
-                var handlerNetworkConnected = NetworkConnected;
-                if (handlerNetworkConnected != null)
-                    handlerNetworkConnected(this, EventArgs.Empty);
-            }
+                _networkConnected.OnNext(this);
             else
-            {
-                var handlerNetworkDisconnected = NetworkDisconnected;
-                if (handlerNetworkDisconnected != null)
-                    handlerNetworkDisconnected(this, EventArgs.Empty);
-            }
+                _networkDisconnected.OnNext(this);
         }
     }
 }

@@ -1,5 +1,3 @@
-using AppKit;
-using Foundation;
 using MonoMac.AppKit;
 
 namespace MonoMac.Foundation
