@@ -159,12 +159,17 @@ namespace Amazon.Auth.Map.Tests
         [Fact]
         public async Task ReturnsAClientErrorAsItIs()
         {
-            var handler = new ReplyingHandler(HttpStatusCode.Forbidden);
-            var reply = await CreateService(new HttpClient(handler), new TestNetwork()).GetUserProfileAsync(new AmazonAccessToken("Atza|a"));
+            var handler = new ReplyingHandler(HttpStatusCode.Forbidden, HttpStatusCode.NotFound);
+            var service = CreateService(new HttpClient(handler), new TestNetwork());
+            var reply = await service.GetUserProfileAsync(new AmazonAccessToken("Atza|a"));
             Assert.Equal(HttpStatusCode.Forbidden, reply.StatusCode);
             Assert.Equal("invalid_token", reply.ErrorType);
             Assert.Equal("request-1", reply.AmazonRequestId);
             Assert.Equal(1, handler.Calls);
+
+            var notFound = await service.GetUserProfileAsync(new AmazonAccessToken("Atza|a"));
+            Assert.Equal("404", notFound.ErrorType);
+            Assert.Equal("Not Found", notFound.Error);
         }
 
         [Fact]
@@ -175,6 +180,13 @@ namespace Amazon.Auth.Map.Tests
             Assert.Equal(700, (int)reply.StatusCode);
             Assert.Equal("MAX_RETRIES_EXCEEDED", reply.ErrorType);
             Assert.Equal(3, handler.Calls);
+        }
+
+        [Fact]
+        public async Task RetriesWhenTheServiceCannotBeReached()
+        {
+            var reply = await CreateService(new HttpClient(), new TestNetwork()).RegisterDeviceAsync("reader@example.com", "secret");
+            Assert.Equal("MAX_RETRIES_EXCEEDED", reply.ErrorType);
         }
 
         [Fact]
@@ -204,7 +216,9 @@ namespace Amazon.Auth.Map.Tests
             {
                 Calls++;
                 var status = _statuses.Dequeue();
-                var body = status == HttpStatusCode.OK ? "{}" : "{\"error\":\"invalid_token\",\"error_description\":\"no\"}";
+                var body = status == HttpStatusCode.OK ? "{}"
+                    : status == HttpStatusCode.NotFound ? "Not here"
+                    : "{\"error\":\"invalid_token\",\"error_description\":\"no\"}";
                 var response = new HttpResponseMessage(status) { Content = new StringContent(body) };
                 response.Headers.Add("x-amzn-RequestId", "request-" + Calls);
                 return Task.FromResult(response);
