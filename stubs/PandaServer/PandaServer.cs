@@ -101,7 +101,7 @@ namespace Amazon.Auth.Map.Stubs
                     reply = Route(request.HttpMethod + " " + request.Url.AbsolutePath, body, accessToken);
                 }
             }
-            catch (JsonException e)
+            catch (Exception e) when (e is JsonException || e is InvalidCastException)
             {
                 reply = RegisterError(400, "InvalidRequest", e.Message);
             }
