@@ -157,14 +157,16 @@ namespace Amazon.Auth.Map
                     // Compute the refresh tokens file path.
                     string tokenFilePath = Path.Combine(_appInfo.LocalStoragePath, RefreshTokenFileName);
 
+                    // Encrypt the refresh token first, so a failure keeps the stored one.
+                    byte[] bytes = Encrypt(refreshToken.Value, _appInfo.DeviceSerialId, RefreshToken256BitEncryptionVector);
+
                     // If there's already a file, delete it.
                     if (File.Exists(tokenFilePath))
                     {
                         File.Delete(tokenFilePath);
                     }
 
-                    // Encrypt and write the refresh token.
-                    byte[] bytes = Encrypt(refreshToken.Value, _appInfo.DeviceSerialId, RefreshToken256BitEncryptionVector);
+                    // Write the refresh token.
                     File.WriteAllBytes(tokenFilePath, bytes);
                 }
                 catch (Exception e)

@@ -25,6 +25,7 @@ namespace Amazon.Auth.Map.Services.Panda
         private TimeSpan _backOff;
         private DateTimeOffset _lastBackOffReceived;
         private DateTimeOffset _lastAdvanceReceived;
+        private readonly object _backOffLock = new object();
 
         private const int ServerSideErrorStatusCode = 500;
         private const int BackOffStatusCode = 429;
@@ -88,27 +89,30 @@ namespace Amazon.Auth.Map.Services.Panda
         /// </summary>
         private void BackOffRetryTimer()
         {
-            var maxTime = TimeSpan.FromSeconds(_settings.PandaServiceMaxBackOffInSeconds);
-            // Equality check works because CalculateBackOff returns exactly maxTime once the cap
-            // is reached.
-            if (_backOff == maxTime)
+            lock (_backOffLock)
             {
-                //we're already at the max.
-                return;
-            }
+                var maxTime = TimeSpan.FromSeconds(_settings.PandaServiceMaxBackOffInSeconds);
+                // Equality check works because CalculateBackOff returns exactly maxTime once the cap
+                // is reached.
+                if (_backOff == maxTime)
+                {
+                    //we're already at the max.
+                    return;
+                }
 
-            var now = DateTimeOffset.Now;
-            // Several concurrent failures within one second count as a single step, so parallel
-            // calls do not escalate the delay at once.
-            if (now - _lastBackOffReceived < TimeSpan.FromSeconds(1))
-            {
-                //back off was already called in the last second.
-                return;
-            }
+                var now = DateTimeOffset.Now;
+                // Several concurrent failures within one second count as a single step, so parallel
+                // calls do not escalate the delay at once.
+                if (now - _lastBackOffReceived < TimeSpan.FromSeconds(1))
+                {
+                    //back off was already called in the last second.
+                    return;
+                }
 
-            _lastBackOffReceived = now;
-            _backOff = BackOff();
-            _logger.WriteLog("Backing Off Cloud Drive Service Calls To {0}", _backOff);
+                _lastBackOffReceived = now;
+                _backOff = BackOff();
+                _logger.WriteLog("Backing Off Cloud Drive Service Calls To {0}", _backOff);
+            }
         }
 
         /// <summary>
@@ -116,24 +120,27 @@ namespace Amazon.Auth.Map.Services.Panda
         /// </summary>
         private void AdvanceRetryTimer()
         {
-            if (_backOff == TimeSpan.Zero)
+            lock (_backOffLock)
             {
-                //we're already at the minumum.
-                return;
-            }
+                if (_backOff == TimeSpan.Zero)
+                {
+                    //we're already at the minumum.
+                    return;
+                }
 
-            var now = DateTimeOffset.Now;
-            // Same one-second throttle as back-off, so a burst of successes shrinks the delay only
-            // one step.
-            if (now - _lastAdvanceReceived < TimeSpan.FromSeconds(1))
-            {
-                //advance retry timer was already called in the last second.
-                return;
-            }
+                var now = DateTimeOffset.Now;
+                // Same one-second throttle as back-off, so a burst of successes shrinks the delay only
+                // one step.
+                if (now - _lastAdvanceReceived < TimeSpan.FromSeconds(1))
+                {
+                    //advance retry timer was already called in the last second.
+                    return;
+                }
 
-            _lastAdvanceReceived = now;
-            _backOff = Advance();
-            _logger.WriteLog("Advancing Cloud Drive Service Calls To {0}", _backOff);
+                _lastAdvanceReceived = now;
+                _backOff = Advance();
+                _logger.WriteLog("Advancing Cloud Drive Service Calls To {0}", _backOff);
+            }
         }
 
         /// <summary>

@@ -85,7 +85,7 @@ namespace System.Net.Http
                     StatusCode = response.StatusCode,
                     AmazonRequestId = amazonRequestId
                 };
-                var responseBody = jsonObject.ToString();
+                var responseBody = await response.Content.TryReadAsStringAsync();
                 var statusText = response.ReasonPhrase;
                 errorResult.TryParseErrorFrom(statusText, responseBody);
                 return errorResult;
