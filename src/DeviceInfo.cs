@@ -19,6 +19,9 @@ namespace Amazon.Auth.Map
 
         [DllImport("/System/Library/Frameworks/IOKit.framework/IOKit")]
         static extern Int32 IOObjectRelease(uint o);
+
+        [DllImport("/System/Library/Frameworks/CoreFoundation.framework/CoreFoundation")]
+        static extern void CFRelease(IntPtr cf);
         
         public static string SerialNumber => GetInfo("IOPlatformSerialNumber");
 
@@ -35,11 +38,15 @@ namespace Amazon.Auth.Map
             uint platformExpert = IOServiceGetMatchingService(0, IOServiceMatching("IOPlatformExpertDevice"));
             if (platformExpert != 0)
             {
-                var cfKey = new NSString(key);
-                IntPtr pt = IORegistryEntryCreateCFProperty(platformExpert, cfKey.Handle, IntPtr.Zero, 0);
-                if (pt != IntPtr.Zero)
+                using (var cfKey = new NSString(key))
                 {
-                    fruitType = NSString.FromHandle(pt);
+                    IntPtr pt = IORegistryEntryCreateCFProperty(platformExpert, cfKey.Handle, IntPtr.Zero, 0);
+                    if (pt != IntPtr.Zero)
+                    {
+                        fruitType = NSString.FromHandle(pt);
+                        // The created property belongs to the caller.
+                        CFRelease(pt);
+                    }
                 }
                 // Releases the service handle that IOServiceGetMatchingService returned.
                 IOObjectRelease(platformExpert);

@@ -61,8 +61,13 @@ namespace Amazon.Auth.Map
                 RemoveStoredTokens();
                 return;
             }
-            SaveRefreshToken(refreshToken.Value);
+            var saved = SaveRefreshToken(refreshToken.Value);
             _refreshToken = refreshToken;
+            // A failed save is reported to the caller; the token is still kept in memory.
+            if (!saved)
+            {
+                throw new InvalidOperationException("The refresh token could not be saved in the keychain.");
+            }
         }
 
         public void RemoveStoredTokens()

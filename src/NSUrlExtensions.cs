@@ -16,7 +16,7 @@ namespace Amazon.Auth.Map
 			if (url.Query == null)
 				return string.Empty;
 
-			var queryString = WebUtility.UrlDecode(url.Query);
+			var queryString = url.Query;
 
             string[] parameters = queryString.Split('&',StringSplitOptions.None);
 
@@ -26,8 +26,8 @@ namespace Amazon.Auth.Map
 
 				if (paramsKeyVal.Length >= 2)
 				{
-					if (paramsKeyVal[0] == paramKey)
-						return paramsKeyVal[1];
+					if (WebUtility.UrlDecode(paramsKeyVal[0]) == paramKey)
+						return WebUtility.UrlDecode(paramsKeyVal[1]);
 				}
 			}
 

@@ -215,10 +215,11 @@ namespace Amazon.Auth.Map.Mac
             // web view while it is shown.
             ContentView.AddSubview(_noNetworkView);
 
-            // when the window is closed, terminate this application
+            // when the window is closed before a token is received, terminate this application
             NSNotificationCenter.DefaultCenter.AddObserver(NSWindow.WillCloseNotification, n =>
             {
-                NSApplication.SharedApplication.Terminate(this);
+                if (!_authTokenReceived.Task.IsCompleted)
+                    NSApplication.SharedApplication.Terminate(this);
             }, this);
         }
 
@@ -336,8 +337,8 @@ namespace Amazon.Auth.Map.Mac
             // This waits until a token arrives; closing the window without signing in ends the
             // application rather than this await.
             string result = await _authTokenReceived.Task;
-            // The window is closed only after the token is captured, and that triggers the
-            // termination observer registered in Init.
+            // The window is closed only after the token is captured, so the termination observer
+            // registered in Init leaves the application running.
             InvokeOnMainThread(Close);
 
             return result;   

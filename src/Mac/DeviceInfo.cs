@@ -18,6 +18,9 @@ namespace Amazon.Auth.Map.Mac
         [DllImport("/System/Library/Frameworks/IOKit.framework/IOKit", EntryPoint = "IOObjectRelease")]
         private static extern int IOObjectRelease(uint o);
 
+        [DllImport("/System/Library/Frameworks/CoreFoundation.framework/CoreFoundation", EntryPoint = "CFRelease")]
+        private static extern void CFRelease(IntPtr cf);
+
         public static string SerialNumber
         {
             get
@@ -45,14 +48,19 @@ namespace Amazon.Auth.Map.Mac
             // When the service or property is missing, the result is an empty string, never null.
             if (service != 0)
             {
-                var nsKey = new NSString(key);
-                IntPtr serialInfoPtr = IORegistryEntryCreateCFProperty(service, nsKey.Handle, IntPtr.Zero, 0);
+                using (var nsKey = new NSString(key))
+                {
+                    IntPtr serialInfoPtr = IORegistryEntryCreateCFProperty(service, nsKey.Handle, IntPtr.Zero, 0);
 
-                if (serialInfoPtr != IntPtr.Zero)
-                    info = NSString.FromHandle(serialInfoPtr);
+                    if (serialInfoPtr != IntPtr.Zero)
+                    {
+                        info = NSString.FromHandle(serialInfoPtr);
+                        CFRelease(serialInfoPtr);
+                    }
+                }
 
-                // The service handle is released on every path that obtained one, so repeated
-                // calls do not leak IOKit objects.
+                // The service handle and the created property are released on every path that
+                // obtained them, so repeated calls do not leak IOKit objects.
                 IOObjectRelease(service);
             }
 

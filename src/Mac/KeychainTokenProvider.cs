@@ -81,10 +81,13 @@ namespace Amazon.Auth.Map.Mac
             }
 
             // The cache is updated even when the save fails, so this process keeps using the new
-            // token while the keychain may still hold the old one or none.
-            SaveRefreshToken(refreshToken.Value);
+            // token while the keychain may still hold the old one or none; the caller is then told
+            // by an exception.
+            var saved = SaveRefreshToken(refreshToken.Value);
 
             _refreshToken = refreshToken;
+            if (!saved)
+                throw new InvalidOperationException("The refresh token could not be saved in the keychain.");
         }
 
         /// <summary>

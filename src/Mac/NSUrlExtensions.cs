@@ -18,17 +18,16 @@ namespace Amazon.Auth.Map.Mac
             if (url.Query == null)
                 return String.Empty;
 
-            // The whole query is decoded before it is split, so an encoded '&' or '=' inside a
-            // value breaks the split. Example: "a=1%262" decodes to "a=1&2", which yields "1".
-            string unencodedString = HttpUtility.UrlDecode(url.Query);
-            string[] keyValuePairs = unencodedString.Split('&');
+            // The query is split before each key and value is decoded, so an encoded '&' or '='
+            // stays inside its value. Example: "a=1%262" yields "1&2".
+            string[] keyValuePairs = url.Query.Split('&');
 
             foreach (string keyValuePair in keyValuePairs)
             {
                 string[] keyValue = keyValuePair.Split('=');
 
-                if (keyValue.Length >= 2 && keyValue[0] == paramKey)
-                    return keyValue[1];
+                if (keyValue.Length >= 2 && HttpUtility.UrlDecode(keyValue[0]) == paramKey)
+                    return HttpUtility.UrlDecode(keyValue[1]);
             }
 
             return String.Empty;

@@ -27,7 +27,10 @@ namespace Amazon.Auth.Map.Mac
         }
 
         public void Dispose()
-        {}
+        {
+            _networkReachability.Unschedule();
+            _networkReachability.Dispose();
+        }
 
         public bool IsNetworkAvailable()
         {

@@ -10,8 +10,15 @@ namespace MonoMac.Foundation
 {
     public delegate void NSAction();
 
-    public class NSObject
+    public class NSObject : IDisposable
     {
+        /// <summary>
+        /// Plain: the stand-in holds no native object to release.
+        /// </summary>
+        public void Dispose()
+        {
+        }
+
         public void InvokeOnMainThread(NSAction action)
         {
             action();

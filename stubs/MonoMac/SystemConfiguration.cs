@@ -38,9 +38,14 @@ namespace MonoMac.SystemConfiguration
             OnNetworkAddressChanged(this, EventArgs.Empty);
         }
 
-        public void Dispose()
+        public void Unschedule()
         {
             NetworkChange.NetworkAddressChanged -= OnNetworkAddressChanged;
+        }
+
+        public void Dispose()
+        {
+            _notification = null;
         }
 
         private void OnNetworkAddressChanged(object sender, EventArgs e)

@@ -47,7 +47,7 @@ namespace Amazon.Auth.Map.Tests
 
             Assert.Equal("Atza|mac-token", await token);
             Assert.False(window.IsVisible);
-            Assert.True(NSApplication.SharedApplication.TerminateRequested);
+            Assert.False(NSApplication.SharedApplication.TerminateRequested);
         }
 
         [Fact]
@@ -80,6 +80,7 @@ namespace Amazon.Auth.Map.Tests
         {
             var url = new NSUrl("https://www.amazon.com/ap/maplanding?openid.mode=id_res&openid.oa2.access_token=Atza%7Cabc");
             Assert.Equal("Atza|abc", url.GetParameterValue("openid.oa2.access_token"));
+            Assert.Equal("Atza|a&b==", new NSUrl("https://www.amazon.com/ap/maplanding?openid.oa2.access_token=Atza%7Ca%26b%3D%3D&openid.mode=id_res").GetParameterValue("openid.oa2.access_token"));
             Assert.Equal("", url.GetParameterValue("openid.oa2.refresh_token"));
             Assert.Equal("", new NSUrl("https://www.amazon.com/ap/signin").GetParameterValue("openid.mode"));
         }
