@@ -27,6 +27,7 @@ namespace Amazon.Auth.Map.Windows
         private readonly IAuthPortalUrl _authPortalUrl;
         private readonly IFraudMetadata _fraudMetadata;
         private readonly INetworkDetector _networkDetector;
+        private readonly IDisposable _networkSubscription;
 
         private const float StandardDpiValue = 96f;
 
@@ -45,7 +46,7 @@ namespace Amazon.Auth.Map.Windows
             _authPortalUrl = authPortalUrl;
             _fraudMetadata = fraudMetadata;
             _networkDetector = networkDetector;
-            _networkDetector.Subscribe(OnNetworkAvailabilityChanged);
+            _networkSubscription = _networkDetector.Subscribe(OnNetworkAvailabilityChanged);
             Closed += OnAuthPortalWindowClosed;
 
             // Default the Back Button and Spinner to invisible before anything loads
@@ -69,7 +70,9 @@ namespace Amazon.Auth.Map.Windows
                 Closed -= OnAuthPortalWindowClosed;
                 _authPortalView.Browser.FrameLoadStart -= OnFrameLoadStart;
                 _authPortalView.Browser.FrameLoadEnd -= OnFrameLoadEnd;
-                _authPortalView.BackButton.MouseLeftButtonUp -= OnBackButton;
+                _authPortalView.BackButton.Click -= OnBackButton;
+                _authPortalView.RetryButton.Click -= OnRetryButton;
+                _networkSubscription.Dispose();
             });
         }
 
@@ -173,7 +176,7 @@ namespace Amazon.Auth.Map.Windows
             IsBackButtonVisible = e.Url.ToLower().Contains("/ap/signin") ? Visibility.Collapsed : Visibility.Visible;
 
             //https://localhost/ap/maplanding?openid.oa2.access_token=xxx
-            string accessToken = System.Web.HttpUtility.ParseQueryString(e.Url).Get("openid.oa2.access_token");
+            string accessToken = System.Web.HttpUtility.ParseQueryString(new Uri(e.Url).Query).Get("openid.oa2.access_token");
             if (!String.IsNullOrEmpty(accessToken))
             {
                 _authTokenReceived.TrySetResult(accessToken);
@@ -192,8 +195,9 @@ namespace Amazon.Auth.Map.Windows
                 IsNetworkAvailable = Visibility.Collapsed;
                 IsLoadingAvailable = Visibility.Collapsed;
             }
-            else
+            else if (e.Frame.IsMain)
             {
+                // Only a main frame that failed to load retries the portal; a subframe never does.
                 RetryAuthPortal();
             }
         }

@@ -42,13 +42,21 @@ namespace Amazon.Auth.Map.Windows
 
             Action action = async () =>
             {
-                using (AuthPortalWindow authPortalWindow =
-                   new AuthPortalWindow(_authPortalUrl, _fraudMetadata, _networkDetector, _authPortalBrowserRequestHandler)
-                )
+                try
                 {
-                    Application.Current.MainWindow = authPortalWindow;
-                    string tokenrecieved = await authPortalWindow.ShowAuthPortal();
-                    tcs.SetResult(tokenrecieved);
+                    using (AuthPortalWindow authPortalWindow =
+                       new AuthPortalWindow(_authPortalUrl, _fraudMetadata, _networkDetector, _authPortalBrowserRequestHandler)
+                    )
+                    {
+                        Application.Current.MainWindow = authPortalWindow;
+                        string tokenrecieved = await authPortalWindow.ShowAuthPortal();
+                        tcs.SetResult(tokenrecieved);
+                    }
+                }
+                catch (Exception e)
+                {
+                    // The caller's task fails with the window's exception instead of waiting forever.
+                    tcs.TrySetException(e);
                 }
             };
 

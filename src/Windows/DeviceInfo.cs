@@ -67,11 +67,9 @@ namespace Amazon.Auth.Map.Windows
             {
                 try
                 {
-                    // Microsoft guarantees this path will exist.
-                    if (Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Cryptography") != null)
+                    // Microsoft guarantees this path will exist; the key is closed when done.
+                    using (RegistryKey rk = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Cryptography"))
                     {
-                        RegistryKey rk = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Cryptography");
-
                         // Also guaranteed to have the MachineGuid value.
                         if (rk != null && rk.GetValue("MachineGuid") != null)
                         {
@@ -105,16 +103,20 @@ namespace Amazon.Auth.Map.Windows
         /// <returns>The property as a string</returns>
         public static string GetInfo(string wmiClass, string wmiProperty)
         {
-            var mc = new ManagementClass(wmiClass);
-            var moc = mc.GetInstances();
-            foreach (var o in moc)
+            using (var mc = new ManagementClass(wmiClass))
+            using (var moc = mc.GetInstances())
             {
-                var mo = (ManagementBaseObject)o;
-                try
+                foreach (var o in moc)
                 {
-                    return mo.GetPropertyValue(wmiProperty).ToString();
+                    using (var mo = (ManagementBaseObject)o)
+                    {
+                        try
+                        {
+                            return mo.GetPropertyValue(wmiProperty).ToString();
+                        }
+                        catch { }
+                    }
                 }
-                catch { }
             }
             return string.Empty;
         }
