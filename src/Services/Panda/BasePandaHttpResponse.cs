@@ -9,7 +9,7 @@ namespace Amazon.Auth.Map.Services.Panda
         {
             // 700 is outside every HTTP status range, so a response never filled in reports
             // IsSuccessStatusCode as false.
-            StatusCode = (HttpStatusCode)700;
+            StatusCode = Constants.LocalHttpFailure;
         }
 
         [JsonIgnore]

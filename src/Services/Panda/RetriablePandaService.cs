@@ -173,7 +173,7 @@ namespace Amazon.Auth.Map.Services.Panda
                 // never sent to the server.
                 return new T
                 {
-                    StatusCode = (HttpStatusCode) 700,
+                    StatusCode = Constants.LocalHttpFailure,
                     Error = "Network Not Available",
                     ErrorType = "NETWORK_TIMEOUT",
                     ErrorDetails = $"Network was not available when check at {DateTimeOffset.Now}."
@@ -286,7 +286,7 @@ namespace Amazon.Auth.Map.Services.Panda
             // Built after the last attempt; the failing response itself is not returned.
             return new T
             {
-                StatusCode = (HttpStatusCode) 700,
+                StatusCode = Constants.LocalHttpFailure,
                 Error = "Max Retries Exceeded",
                 ErrorType = "MAX_RETRIES_EXCEEDED",
                 ErrorDetails = $"Retried {retries} times and failed each time."
