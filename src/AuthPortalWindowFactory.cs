@@ -48,7 +48,7 @@ namespace Amazon.Auth.Map
                 
             // The window must be created and shown on the main thread; the returned task completes
             // there once the token is captured.
-            BeginInvokeOnMainThread(new NSAction(portalShow));
+            BeginInvokeOnMainThread(portalShow);
 
             return tcs.Task;
         }

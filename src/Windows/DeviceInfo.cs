@@ -106,9 +106,9 @@ namespace Amazon.Auth.Map.Windows
             using (var mc = new ManagementClass(wmiClass))
             using (var moc = mc.GetInstances())
             {
-                foreach (var o in moc)
+                foreach (ManagementBaseObject mo in moc)
                 {
-                    using (var mo = (ManagementBaseObject)o)
+                    using (mo)
                     {
                         try
                         {

@@ -24,7 +24,7 @@ namespace MonoMac.AppKit
         /// defaults to 255, fully opaque.
         /// </summary>
         public static NSStringAttributes ForegroundColor(this NSStringAttributes strAttrs, byte r, byte g, byte b, byte a = 255)
-        { strAttrs.ForegroundColor = NSColor.FromDeviceRgba((float)(r/255f), (float)(g/255f), (float)(b/255f), (float)(a/255f)); return strAttrs; }
+        { strAttrs.ForegroundColor = NSColor.FromDeviceRgba(r/255f, g/255f, b/255f, a/255f); return strAttrs; }
 
         public static NSStringAttributes BackgroundColor(this NSStringAttributes strAttrs, NSColor color)
         { strAttrs.BackgroundColor = color; return strAttrs; }
@@ -33,7 +33,7 @@ namespace MonoMac.AppKit
         /// Uses the same 0–1 scaling as the foreground overload.
         /// </summary>
         public static NSStringAttributes BackgroundColor(this NSStringAttributes strAttrs, byte r, byte g, byte b, byte a = 255)
-        { strAttrs.BackgroundColor = NSColor.FromDeviceRgba((float)(r/255f), (float)(g/255f), (float)(b/255f), (float)(a/255f)); return strAttrs; }
+        { strAttrs.BackgroundColor = NSColor.FromDeviceRgba(r/255f, g/255f, b/255f, a/255f); return strAttrs; }
 
         public static NSStringAttributes Link(this NSStringAttributes strAttrs, string path)
         { strAttrs.LinkUrl = new NSUrl(path); return strAttrs; }

@@ -12,7 +12,7 @@ namespace MonoMac.Foundation
         {
             value.BeginEditing();
             try
-            { value.AddAttributes(((attributes as DictionaryContainer).Dictionary), new NSRange(0, value.Length)); }
+            { value.AddAttributes(attributes.Dictionary, new NSRange(0, value.Length)); }
             finally { value.EndEditing(); }
             return value;
         }

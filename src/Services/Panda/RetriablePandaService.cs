@@ -164,8 +164,7 @@ namespace Amazon.Auth.Map.Services.Panda
         /// </summary>
         private async Task<T> GetNetworkErrorIfOneOccurs<T>() where T : IPandaHttpResponse, new()
         {
-            var networkAvailabilityEventArgses = _network.WaitUntilNetworkIsAvailable(TimeSpan.FromSeconds(_settings.PandaNetworkTimeoutInSeconds));
-            var networkResult = await networkAvailabilityEventArgses;
+            var networkResult = await _network.WaitUntilNetworkIsAvailable(TimeSpan.FromSeconds(_settings.PandaNetworkTimeoutInSeconds));
 
             if (!networkResult.IsAvailable)
             {

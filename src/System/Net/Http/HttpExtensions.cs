@@ -31,7 +31,7 @@ namespace System.Net.Http
         {
             // The exception is folded into the result with the local failure status, so callers
             // can handle it like any failed reply.
-            var result = new TResult
+            return new TResult
             {
                 StatusCode = Constants.LocalHttpFailure,
                 Error = exc.Message,
@@ -39,7 +39,6 @@ namespace System.Net.Http
                 ErrorDetails = exc.ToString(),
                 AmazonRequestId = amznRequestId
             };
-            return result;
         }
 
         public static PandaHttpResponseException ToException(this IPandaHttpResponse response, Exception innerException = null)
@@ -104,19 +103,17 @@ namespace System.Net.Http
                     return deserializedResult;
                 }
                 // A null result is reported as a bad response with the local failure status.
-                var badResponseResult = new TResult()
+                return new TResult()
                 {
                     StatusCode = Constants.LocalHttpFailure,
                     ErrorType = "bad-response",
                     Error = "Null object response given"
                 };
-                return badResponseResult;
             }
             catch (Exception exc)
             {
                 Logger.DebugForExc($"Caught exception while processing response into type {typeof(TResult).Name}", exc);
-                var caughtExceptionResult = exc.ToResponseExcpetion<TResult>(amazonRequestId);
-                return caughtExceptionResult;
+                return exc.ToResponseExcpetion<TResult>(amazonRequestId);
             }
         }
 
@@ -182,8 +179,7 @@ namespace System.Net.Http
 
             try
             {
-                var obj = JObject.Parse(json);
-                return obj;
+                return JObject.Parse(json);
             }
             catch (Exception)
             {
