@@ -33,25 +33,25 @@ namespace Amazon.Auth.Map
         /// </summary>
         public static string GetInfo(string key)
         {
-            string fruitType = string.Empty;
+            string info = string.Empty;
             // Port 0 selects the default master port; this call consumes the matching dictionary.
             uint platformExpert = IOServiceGetMatchingService(0, IOServiceMatching("IOPlatformExpertDevice"));
             if (platformExpert != 0)
             {
                 using (var cfKey = new NSString(key))
                 {
-                    IntPtr pt = IORegistryEntryCreateCFProperty(platformExpert, cfKey.Handle, IntPtr.Zero, 0);
-                    if (pt != IntPtr.Zero)
+                    IntPtr infoPtr = IORegistryEntryCreateCFProperty(platformExpert, cfKey.Handle, IntPtr.Zero, 0);
+                    if (infoPtr != IntPtr.Zero)
                     {
-                        fruitType = NSString.FromHandle(pt);
+                        info = NSString.FromHandle(infoPtr);
                         // The created property belongs to the caller.
-                        CFRelease(pt);
+                        CFRelease(infoPtr);
                     }
                 }
                 // Releases the service handle that IOServiceGetMatchingService returned.
                 IOObjectRelease(platformExpert);
             }
-            return fruitType;
+            return info;
         }
     }
 }

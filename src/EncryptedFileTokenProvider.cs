@@ -240,13 +240,13 @@ namespace Amazon.Auth.Map
 
                 using (ICryptoTransform cryptoTransform = crypto.CreateEncryptor(crypto.Key, crypto.IV))
                 {
-                    using (MemoryStream memoir = new MemoryStream())
+                    using (MemoryStream memOut = new MemoryStream())
                     {
-                        using (CryptoStream cs = new CryptoStream(memoir, cryptoTransform, CryptoStreamMode.Write))
+                        using (CryptoStream cs = new CryptoStream(memOut, cryptoTransform, CryptoStreamMode.Write))
                         {
                             cs.Write(textBytes, 0, textBytes.Length);
                             cs.FlushFinalBlock();
-                            return memoir.ToArray();
+                            return memOut.ToArray();
                         }
                     }
                 }

@@ -36,16 +36,16 @@ namespace Amazon.Auth.Map {
         private RegistryKey RegistryKey {
             get {
                 if (this._registryKey == null) {
-                    string[] strArray = RegistrySubKeyName.Split('\\');
-                    RegistryKey currentUser = Registry.CurrentUser;
-                    foreach (string name in strArray) {
+                    string[] keyNames = RegistrySubKeyName.Split('\\');
+                    RegistryKey curKey = Registry.CurrentUser;
+                    foreach (string name in keyNames) {
                         // Each parent key is disposed as soon as its child is opened, so only the
                         // final subkey stays open.
-                        using (RegistryKey key = currentUser) {
-                            currentUser = key.CreateSubKey(name);
+                        using (RegistryKey key = curKey) {
+                            curKey = key.CreateSubKey(name);
                         }
                     }
-                    this._registryKey = currentUser;
+                    this._registryKey = curKey;
                 }
                 return this._registryKey;
             }
@@ -69,15 +69,15 @@ namespace Amazon.Auth.Map {
             }
             // The default is a string, so "as byte[]" yields null when the value is missing or not
             // binary, and both cases mean no stored token.
-            byte[] buffer2 = this.RegistryKey.GetValue(RefreshTokenDatastoreKey, string.Empty) as byte[];
-            if (buffer2 == null) {
+            byte[] encryptedBytes = this.RegistryKey.GetValue(RefreshTokenDatastoreKey, string.Empty) as byte[];
+            if (encryptedBytes == null) {
                 return new AmazonRefreshToken();
             }
             // Decryption succeeds only for the same Windows user who stored the value, because the
             // data is protected with CurrentUser scope.
-            byte[] buffer = ProtectedData.Unprotect(buffer2, null, DataProtectionScope.CurrentUser);
-            string base64credential = Encoding.UTF8.GetString(buffer);
-            this._refreshToken = new AmazonRefreshToken(base64credential);
+            byte[] value = ProtectedData.Unprotect(encryptedBytes, null, DataProtectionScope.CurrentUser);
+            string valueAsString = Encoding.UTF8.GetString(value);
+            this._refreshToken = new AmazonRefreshToken(valueAsString);
             return this._refreshToken;
         }
 
@@ -110,8 +110,8 @@ namespace Amazon.Auth.Map {
                 this.RemoveStoredTokens();
             } else {
                 this._refreshToken = refreshToken;
-                byte[] buffer = ProtectedData.Protect(Encoding.UTF8.GetBytes(refreshToken.Value), null, DataProtectionScope.CurrentUser);
-                this.RegistryKey.SetValue(RefreshTokenDatastoreKey, buffer, RegistryValueKind.Binary);
+                byte[] encryptedBytes = ProtectedData.Protect(Encoding.UTF8.GetBytes(refreshToken.Value), null, DataProtectionScope.CurrentUser);
+                this.RegistryKey.SetValue(RefreshTokenDatastoreKey, encryptedBytes, RegistryValueKind.Binary);
                 this.RegistryKey.Flush();
             }
         }

@@ -278,11 +278,11 @@ namespace Amazon.Auth.Map.Mac
                 case WebNavigationType.FormResubmitted:
                     // The token is carried as a query parameter of the redirect that follows the
                     // form post, so only form navigations are checked for it.
-                    string urlString = e.Request.Url.GetParameterValue("openid.oa2.access_token");
+                    string accessToken = e.Request.Url.GetParameterValue("openid.oa2.access_token");
 
-                    if (!string.IsNullOrEmpty(urlString))
+                    if (!string.IsNullOrEmpty(accessToken))
                     {
-                        _authTokenReceived.TrySetResult(urlString);
+                        _authTokenReceived.TrySetResult(accessToken);
                         // ignore so sign in process complete page does not display
                         WebView.DecideIgnore(e.DecisionToken);
                     }

@@ -39,17 +39,17 @@ namespace Amazon.Auth.Map.Mac
             if (!NetworkInterface.GetIsNetworkAvailable())
                 return false;
 
-            foreach (var interfaces in NetworkInterface.GetAllNetworkInterfaces())
+            foreach (var networkInterface in NetworkInterface.GetAllNetworkInterfaces())
             {
-                if (interfaces.OperationalStatus != OperationalStatus.Up)
+                if (networkInterface.OperationalStatus != OperationalStatus.Up)
                     continue;
 
                 //discard because of standard reasons
-                if ((interfaces.NetworkInterfaceType == NetworkInterfaceType.Loopback) || 
-                    (interfaces.NetworkInterfaceType == NetworkInterfaceType.Tunnel) ||
-                    (interfaces.Description.IndexOf("virtual", StringComparison.OrdinalIgnoreCase) >= 0) || 
-                    (interfaces.Name.IndexOf("virtual", StringComparison.OrdinalIgnoreCase) >= 0) || 
-                    (interfaces.Description.Equals("Microsoft Loopback Adapter", StringComparison.OrdinalIgnoreCase)))
+                if ((networkInterface.NetworkInterfaceType == NetworkInterfaceType.Loopback) || 
+                    (networkInterface.NetworkInterfaceType == NetworkInterfaceType.Tunnel) ||
+                    (networkInterface.Description.IndexOf("virtual", StringComparison.OrdinalIgnoreCase) >= 0) || 
+                    (networkInterface.Name.IndexOf("virtual", StringComparison.OrdinalIgnoreCase) >= 0) || 
+                    (networkInterface.Description.Equals("Microsoft Loopback Adapter", StringComparison.OrdinalIgnoreCase)))
                     continue;
 
                 return true;

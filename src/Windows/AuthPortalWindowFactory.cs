@@ -49,8 +49,8 @@ namespace Amazon.Auth.Map.Windows
                     )
                     {
                         Application.Current.MainWindow = authPortalWindow;
-                        string tokenrecieved = await authPortalWindow.ShowAuthPortal();
-                        tcs.SetResult(tokenrecieved);
+                        string tokenReceived = await authPortalWindow.ShowAuthPortal();
+                        tcs.SetResult(tokenReceived);
                     }
                 }
                 catch (Exception e)

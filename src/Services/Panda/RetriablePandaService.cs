@@ -239,7 +239,7 @@ namespace Amazon.Auth.Map.Services.Panda
         }
 
         /// <summary>
-        /// Retries a call to the Cloud Drive Service while it should be backed off.
+        /// Retries a call to the Panda service while it should be backed off.
         /// </summary>
         private async Task<T> Retriable<T>(Func<Task<T>> func) where T : IPandaHttpResponse, new()
         {
@@ -253,12 +253,12 @@ namespace Amazon.Auth.Map.Services.Panda
                 {
                     await BackOffIfNeeded();
 
-                    var networkErrorIfOneOccurs = await GetNetworkErrorIfOneOccurs<T>();
+                    var networkError = await GetNetworkErrorIfOneOccurs<T>();
                     // Network failure ends the call at once without using up retries.
-                    if (networkErrorIfOneOccurs != null)
+                    if (networkError != null)
                     {
                         //There was a network error, return that instead of trying to call the service.
-                        return networkErrorIfOneOccurs;
+                        return networkError;
                     }
 
                     var response = await func();

@@ -26,7 +26,7 @@ namespace System.Net.Http
         }
 
         // Create a response exception that can still be parsed with the standard API Response parsing process.
-        public static TResult ToResponseExcpetion<TResult>(this Exception exc, string amznRequestId = null)
+        public static TResult ToResponseException<TResult>(this Exception exc, string amznRequestId = null)
             where TResult : IPandaHttpResponse, new()
         {
             // The exception is folded into the result with the local failure status, so callers
@@ -113,7 +113,7 @@ namespace System.Net.Http
             catch (Exception exc)
             {
                 Logger.DebugForExc($"Caught exception while processing response into type {typeof(TResult).Name}", exc);
-                return exc.ToResponseExcpetion<TResult>(amazonRequestId);
+                return exc.ToResponseException<TResult>(amazonRequestId);
             }
         }
 
