@@ -77,8 +77,9 @@ namespace System.Net.Http
             // If we failed, still parse what we can into result, but return failure.
             if (response.IsSuccessStatusCode == false)
             {
-                // Failure statuses skip typed deserialization. The body is passed as text to the
-                // error parser, and the server status and request ID are kept.
+                // Failure statuses skip typed deserialization. The body is passed to the error
+                // parser as text and as the object already read, and the server status and request
+                // ID are kept.
                 var errorResult = new TResult
                 {
                     StatusCode = response.StatusCode,
@@ -86,7 +87,7 @@ namespace System.Net.Http
                 };
                 var responseBody = await response.Content.TryReadAsStringAsync();
                 var statusText = response.ReasonPhrase;
-                errorResult.TryParseErrorFrom(statusText, responseBody);
+                errorResult.TryParseErrorFrom(statusText, responseBody, jsonObject);
                 return errorResult;
             }
 
@@ -120,22 +121,14 @@ namespace System.Net.Http
         /// <summary>
         /// Fills Error, ErrorType and ErrorDetails of a failed reply from its body: a register
         /// failure {"response":{"error":{"code","message"}}} or a token failure
-        /// {"error","error_description"}; else from the status text.
+        /// {"error","error_description"}; else from the status text. The body comes as its text
+        /// and as the JSON object read from it, empty when the text is no JSON object.
         /// </summary>
         /// <returns>Whether the body held an error.</returns>
-        public static bool TryParseErrorFrom(this IPandaHttpResponse response, string statusText, string responseBody)
+        public static bool TryParseErrorFrom(this IPandaHttpResponse response, string statusText, string responseBody, JObject body)
         {
-            JObject body = null;
-            try
-            {
-                body = JObject.Parse(responseBody);
-            }
-            catch (Exception)
-            {
-            }
-
             response.ErrorDetails = responseBody;
-            if (body?.SelectToken("response.error") is JObject error)
+            if (body.SelectToken("response.error") is JObject error)
             {
                 error.TryGetStringValue("code", out string code);
                 error.TryGetStringValue("message", out string message);
@@ -144,7 +137,7 @@ namespace System.Net.Http
                 return true;
             }
 
-            if (body != null && body.TryGetStringValue("error", out string errorType))
+            if (body.TryGetStringValue("error", out string errorType))
             {
                 body.TryGetStringValue("error_description", out string description);
                 response.ErrorType = errorType;
